@@ -15,6 +15,9 @@ public sealed class AuthException : Exception
     public AuthException(string message, int? statusCode = null) : base(message) { StatusCode = statusCode; }
 }
 
+/// 登录成功后的会话：令牌与邮箱。
+public sealed record AuthSession(string Token, string Email);
+
 /// <summary>
 /// Sign-in by e-mailed code: StartEmailAsync sends the code, VerifyAsync exchanges it for a
 /// session.

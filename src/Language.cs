@@ -6,6 +6,9 @@ namespace Galnotro.Core;
 /// （原版基于 NaturalLanguage.NLLanguageRecognizer；C# 侧用脚本启发式近似：
 ///  假名 → 日语、谚文 → 韩语、粤语标记词/繁体字形 → 粤语/繁体中文、汉字 → 中文、拉丁字母 → 英语）。
 
+/// 语言（线上名见 <see cref="LanguageExtensions.Wire"/>）；默认值为中文。
+public enum Language { Chinese, TraditionalChinese, Cantonese, Japanese, Korean, English, Auto, Romaji, Hiragana }
+
 /// 可选作主 / 副语言的语言（无「自动」）——设置界面与 options.js 的列表一致。
 public static class Languages
 {
