@@ -31,8 +31,8 @@ public class ClientTests
         await new AuthClient(Base, new HttpClient(h)).StartEmailAsync("a@b.c", "zh");
         Assert.Equal(HttpMethod.Post, h.Request!.Method);
         Assert.Equal("http://svc.test/api/auth/email/start", h.Request.RequestUri!.ToString());
-        Assert.Equal("a@b.c", Json(h.Body).GetProperty("email").GetString());
-        Assert.Equal("zh", Json(h.Body).GetProperty("lang").GetString());
+        var body = Json(h.Body);
+        Assert.Equal(("a@b.c", "zh"), (body.GetProperty("email").GetString(), body.GetProperty("lang").GetString()));
     }
 
     [Fact]
