@@ -45,24 +45,24 @@ public static class LanguageDetector
         // Empty or whitespace-only text falls back to Chinese.
         if (trimmed.Length == 0) return Language.Chinese;
 
-        int kana = 0, other = 0, korean = 0, han = 0, latin = 0;
+        int hiragana = 0, katakana = 0, korean = 0, han = 0, latin = 0;
         foreach (Rune rune in trimmed.EnumerateRunes())
         {
             int cp = rune.Value;
             // Hiragana counts separately because any single one decides Japanese, even beside Han
             // characters.
-            if (cp >= 0x3040 && cp <= 0x309F) kana++;
-            else if ((cp >= 0x30A0 && cp <= 0x30FF) || (cp >= 0xFF66 && cp <= 0xFF9D)) other++;
+            if (cp >= 0x3040 && cp <= 0x309F) hiragana++;
+            else if ((cp >= 0x30A0 && cp <= 0x30FF) || (cp >= 0xFF66 && cp <= 0xFF9D)) katakana++;
             else if ((cp >= 0xAC00 && cp <= 0xD7A3) || (cp >= 0x1100 && cp <= 0x11FF) || (cp >= 0x3130 && cp <= 0x318F)) korean++;
             else if ((cp >= 0x4E00 && cp <= 0x9FFF) || (cp >= 0x3400 && cp <= 0x4DBF) || (cp >= 0xF900 && cp <= 0xFAFF)) han++;
             else if ((cp >= 0x0041 && cp <= 0x005A) || (cp >= 0x0061 && cp <= 0x007A)) latin++;
         }
 
-        if (kana > 0) return Language.Japanese;
+        if (hiragana > 0) return Language.Japanese;
         if (korean > 0) return Language.Korean;
         // Katakana alone means Japanese, but katakana mixed with Han goes on to the Chinese
         // checks.
-        if (other > 0 && han == 0) return Language.Japanese;        // 只有片假名、没有汉字
+        if (katakana > 0 && han == 0) return Language.Japanese;        // 只有片假名、没有汉字
         if (han > 0)
         {
             int canton = 0, trad = 0;
