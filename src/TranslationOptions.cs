@@ -1,5 +1,3 @@
-using Galnotro.Core;
-
 namespace Galnotro.Core;
 
 /// Options for a translation request.
