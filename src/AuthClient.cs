@@ -48,7 +48,7 @@ public sealed class AuthClient
             // A 2xx reply with a null or empty token or email counts as a bad response, not a
             // session.
             if (string.IsNullOrEmpty(tok) || string.IsNullOrEmpty(em)) throw new AuthException("登录服务响应异常，请重试。");
-            return new AuthSession(tok!, em!);
+            return new AuthSession(tok, em);
         }
         catch (JsonException) { throw new AuthException("登录服务响应异常，请重试。"); }
     }

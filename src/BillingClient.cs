@@ -61,7 +61,7 @@ public sealed class BillingClient
             // A 2xx reply without a usable url is treated as a failed response rather than
             // returning an empty link.
             if (string.IsNullOrEmpty(url)) throw new AuthException("登录服务响应异常，请重试。");
-            return url!;
+            return url;
         }
         catch (JsonException) { throw new AuthException("登录服务响应异常，请重试。"); }
     }
